@@ -35,7 +35,7 @@ public sealed class Screen
                 if (!string.IsNullOrWhiteSpace(label.Text)) Lines.Add(label.Text);
                 return;
             case InputView input:
-                Add(input, $"{input.Placeholder}: {input.Text}");
+                Add(input, $"{input.Placeholder}: {(input is Entry { IsPassword: true } ? new string('*', input.Text?.Length ?? 0) : input.Text)}");
                 return;
             case Picker picker:
                 Add(picker, $"{picker.Title}: {picker.SelectedItem ?? "-"}  ({string.Join(" | ", picker.Items)})");
