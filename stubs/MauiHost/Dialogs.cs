@@ -10,7 +10,7 @@ namespace MauiHost;
 /// </summary>
 public sealed class Dialog(string title, string? message, IReadOnlyList<string> buttons, bool prompt)
 {
-    readonly TaskCompletionSource<string?> answer = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    readonly TaskCompletionSource<string?> answer = new();
     public string Title { get; } = title;
     public string? Message { get; } = message;
     public IReadOnlyList<string> Buttons { get; } = buttons;
