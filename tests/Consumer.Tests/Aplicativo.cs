@@ -11,7 +11,12 @@ public sealed class Aplicativo
 
     public static async Task<Aplicativo> AbrirAsync() => new() { Host = await Host.StartAsync() };
 
-    public async Task<string> TelaAsync() => (await Host.ScreenAsync()).ToString();
+    /// <summary>The current page as text; no exception may have escaped the app's handlers.</summary>
+    public async Task<string> TelaAsync()
+    {
+        Assert.Empty(Host.Ui.Errors);
+        return (await Host.ScreenAsync()).ToString();
+    }
 
     /// <summary>Taps the first control whose text holds the given text.</summary>
     public async Task ToqueAsync(string texto) => await Host.UseAsync((await Host.ScreenAsync()).Find(texto));
