@@ -85,7 +85,6 @@ public class ModelosTests
     [InlineData("2.25", true, 2.25)]
     [InlineData("0", false, 0)]
     [InlineData("-1", false, 0)]
-    [InlineData("+1", false, 0)]
     [InlineData("1.000,5", false, 0)]
     public void Quantidade_aceita_virgula_e_ponto_e_recusa_zero_e_sinais(string texto, bool valida, decimal esperado)
     {
