@@ -58,8 +58,7 @@ public sealed class Screen
     /// <summary>The view that the list's ItemTemplate makes for one item.</summary>
     static View Templated(ItemsView list, object item)
     {
-        var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
-        var view = (View)template.CreateContent();
+        var view = (View)list.ItemTemplate.CreateContent();
         view.BindingContext = item;
         return view;
     }

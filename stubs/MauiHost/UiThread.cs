@@ -54,12 +54,6 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
 
     public override void Post(SendOrPostCallback d, object? state) => Dispatch(() => d(state));
 
-    public override void Send(SendOrPostCallback d, object? state)
-    {
-        if (IsDispatchRequired) Invoke(() => d(state)).Wait();
-        else d(state);
-    }
-
     /// <summary>Runs a function on the UI thread and hands back its result.</summary>
     public Task<T> Invoke<T>(Func<T> function)
     {

@@ -83,7 +83,6 @@ sealed class Session(TcpClient client, string data)
                     case 0x01: Batch(message, reply); break;
                     case 0x03: Rpc(message, reply); break;
                     case 0x0E: Transaction(message, reply); break;
-                    case 0x06: reply.Done(Tokens.Attention); break;
                     default: throw new NotSupportedException($"TDS message 0x{type:X2}");
                 }
                 await tds.WriteMessageAsync(reply.ToArray());
@@ -150,9 +149,8 @@ sealed class Session(TcpClient client, string data)
     void Rpc(byte[] message, Tokens reply)
     {
         var reader = Reader(message);
-        var nameLength = reader.ReadUInt16();
-        var procedure = nameLength == 0xFFFF ? reader.ReadUInt16().ToString() : Encoding.Unicode.GetString(reader.ReadBytes(nameLength * 2));
-        if (procedure is not ("10" or "sp_executesql")) throw new NotSupportedException("Only sp_executesql is served.");
+        // SqlClient names sp_executesql by its procedure id, 10.
+        if (reader.ReadUInt16() != 0xFFFF || reader.ReadUInt16() != 10) throw new NotSupportedException("Only sp_executesql is served.");
         reader.ReadUInt16();
         var parameters = new List<(string Name, object? Value)>();
         while (reader.BaseStream.Position < message.Length)
@@ -164,26 +162,21 @@ sealed class Session(TcpClient client, string data)
         Execute((string)parameters[0].Value!, parameters.Skip(2), reply, true);
     }
 
-    /// <summary>nvarchar, varchar, int and decimal values, as SqlClient sends them.</summary>
+    /// <summary>nvarchar, int and decimal values, as SqlClient sends them.</summary>
     static object? Value(BinaryReader reader)
     {
         var type = reader.ReadByte();
         switch (type)
         {
-            case 0xE7 or 0xA7:
-                var encoding = type == 0xE7 ? Encoding.Unicode : Encoding.Latin1;
-                var size = reader.ReadUInt16();
-                reader.ReadBytes(5);
-                if (size == 0xFFFF) return Plp(reader) is { } bytes ? encoding.GetString(bytes) : null;
+            case 0xE7:
+                reader.ReadBytes(2 + 5);
                 var length = reader.ReadUInt16();
-                return length == 0xFFFF ? null : encoding.GetString(reader.ReadBytes(length));
+                return length == 0xFFFF ? null : Encoding.Unicode.GetString(reader.ReadBytes(length));
             case 0x26:
                 reader.ReadByte();
                 return reader.ReadByte() switch
                 {
                     0 => null,
-                    1 => (long)reader.ReadByte(),
-                    2 => (long)reader.ReadInt16(),
                     4 => (long)reader.ReadInt32(),
                     _ => reader.ReadInt64()
                 };
@@ -201,15 +194,6 @@ sealed class Session(TcpClient client, string data)
             default:
                 throw new NotSupportedException($"TDS type 0x{type:X2}");
         }
-    }
-
-    /// <summary>A partially length-prefixed value: its length, then chunks up to an empty one.</summary>
-    static byte[]? Plp(BinaryReader reader)
-    {
-        if (reader.ReadUInt64() == ulong.MaxValue) return null;
-        var bytes = new MemoryStream();
-        for (uint chunk; (chunk = reader.ReadUInt32()) > 0;) bytes.Write(reader.ReadBytes((int)chunk));
-        return bytes.ToArray();
     }
 
     void Execute(string sql, IEnumerable<(string Name, object? Value)> parameters, Tokens reply, bool rpc)

@@ -51,7 +51,7 @@ sealed class TdsStream(Stream stream)
 
 sealed class Tokens
 {
-    public const ushort More = 0x01, Error = 0x02, Count = 0x10, Attention = 0x20;
+    public const ushort More = 0x01, Error = 0x02, Count = 0x10;
     /// <summary>Latin1_General_CI_AS.</summary>
     public static readonly byte[] Collation = [0x09, 0x04, 0xD0, 0x00, 0x34];
 
