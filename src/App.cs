@@ -1,3 +1,4 @@
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 
@@ -5,17 +6,17 @@ namespace Consumer
 {
     public partial class App : Application
     {
-        private readonly AppShell shell;
+        private readonly IServiceProvider services;
 
-        public App(AppShell shell)
+        public App(IServiceProvider services)
         {
             InitializeComponent();
-            // The shell arrives from the DI container as a singleton, so each window reuses this
-            // one instance.
-            this.shell = shell;
+            // Each window gets a shell of its own from the DI container, since a page can belong
+            // to one window only.
+            this.services = services;
             UserAppTheme = AppTheme.Light;
         }
 
-        protected override Window CreateWindow(Microsoft.Maui.IActivationState? activationState) => new Window(shell);
+        protected override Window CreateWindow(Microsoft.Maui.IActivationState? activationState) => new Window(services.GetRequiredService<AppShell>());
     }
 }

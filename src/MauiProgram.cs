@@ -20,16 +20,15 @@ namespace Consumer
                     fonts.AddFont("OpenSans-Regular.ttf", "OpenSansRegular");
                     fonts.AddFont("OpenSans-Semibold.ttf", "OpenSansSemibold");
                 });
-            // Everything is a singleton, so the whole process shares one session, repository and
-            // login page.
+            // The whole process shares one session and repository; each window gets its own shell
+            // and login page.
             builder.Services.AddSingleton<ConfiguracaoBanco>();
             builder.Services.AddSingleton<Conexao.Conexao>();
             builder.Services.AddSingleton<ConsumerRepository>();
             builder.Services.AddSingleton<Sessao>();
-            builder.Services.AddSingleton<LoginPage>();
-            // App takes AppShell in its constructor, so AppShell must be registered here for
-            // UseMauiApp<App> to build.
-            builder.Services.AddSingleton<AppShell>();
+            builder.Services.AddTransient<LoginPage>();
+            // App asks for an AppShell for each window that it creates.
+            builder.Services.AddTransient<AppShell>();
             return builder.Build();
         }
     }

@@ -17,6 +17,11 @@ public sealed class TrabalhosTests : IDisposable
 
         Assert.IsType<LoginPage>(app.Host.Page);
         Assert.StartsWith("== Consumer ==\n[1] Configurações", await app.TelaAsync());
+
+        // A second window gets a shell of its own; the first keeps its page.
+        var segunda = await app.Host.Ui.Invoke(() => (Window)((IApplication)Application.Current!).CreateWindow(null));
+        Assert.NotSame(app.Host.Window.Page, segunda.Page);
+        Assert.Same(app.Host.Window, app.Host.Window.Page!.Window);
     }
 
     [Fact]
