@@ -297,6 +297,7 @@ namespace Consumer
                                 btnInserir.Focus();
                             }
                         }
+                        conn.desconectar();
                     }
                 }
                 catch (Exception err)
@@ -377,6 +378,9 @@ namespace Consumer
 
                 ClienteVendedor formpg = new ClienteVendedor(delivery, balcao);
                 formpg.ShowDialog();
+                // A dialog closed without choosing a customer or a seller leaves the order as it is.
+                if (string.IsNullOrEmpty(formpg.codigocliente) && string.IsNullOrEmpty(formpg.codvendedor))
+                    return;
                 try
                 {
                     conn.desconectar();
@@ -385,9 +389,7 @@ namespace Consumer
                     comando.CommandText = "Update ComandaC set CodCliente = @codcliente, NomeCliente = @nomecliente, CodVendedor = @codvendedor, " +
                         "NomeVendedor = @nomevendedor, Endereco = @endereco, Numero = @numero, Bairro = @bairro, " +
                         "Telefone = @telefone, Observacao = @observacao, ComplementoEndereco = @complementoendereco where NumeroComanda = @numerocomanda";
-                    // Every field is written back, with null sent as an empty string. A dialog
-                    // closed without choosing anything therefore blanks the stored customer and
-                    // seller.
+                    // Every field is written back, with null sent as an empty string.
                     comando.Parameters.AddWithValue("@codcliente", formpg.codigocliente ?? "");
                     comando.Parameters.AddWithValue("@nomecliente", formpg.nomecliente ?? "");
                     comando.Parameters.AddWithValue("@codvendedor", formpg.codvendedor ?? "");
