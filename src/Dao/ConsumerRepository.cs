@@ -1,4 +1,3 @@
-#pragma warning disable CS8618
 using Consumer.Conexao;
 using Consumer.Models;
 using Microsoft.Data.SqlClient;

@@ -1,5 +1,3 @@
-using Microsoft.Maui.Controls;
-using System.Collections.Generic; using System.Linq; using Microsoft.Maui; using Microsoft.Maui.Controls;
 using System.Collections.Generic; using System.Linq; using System.Threading.Tasks; using Microsoft.Maui; using Microsoft.Maui.Controls;
 using Consumer.Dao; using Consumer.Models;
 namespace Consumer.Views;

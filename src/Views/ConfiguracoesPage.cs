@@ -6,7 +6,7 @@ public sealed class ConfiguracoesPage : ConsumerPage
 {
     public ConfiguracoesPage(ConsumerRepository repository, Sessao sessao, ConfiguracaoBanco config) : base(repository, sessao, "Configurações")
     {
-        var servidor = new Entry { Text = config.Servidor, Placeholder = "Servidor ou IP", Keyboard = Microsoft.Maui.Keyboard.Url };
+        var servidor = new Entry { Text = config.Servidor, Placeholder = "Servidor ou IP", Keyboard = Keyboard.Url };
         var banco = new Entry { Text = config.Banco, Placeholder = "BancoGerencial" };
         Body.Content = new ScrollView { Content = new VerticalStackLayout { Spacing = 24, MaximumWidthRequest = 560, Children = 
         { Ui.Field("IP do servidor", servidor), Ui.Field("Banco de dados", banco) } } };
