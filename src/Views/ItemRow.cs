@@ -15,9 +15,9 @@ public sealed class ItemRow : Border
 
     public ItemRow()
     {
-        title = (Label)Ui.Label("", 16, true);
-        detail = (Label)Ui.Label("", 13, false, Ui.Muted);
-        amount = (Label)Ui.Label("", 15, true, Ui.Blue);
+        title = Ui.Label("", 16, true);
+        detail = Ui.Label("", 13, false, Ui.Muted);
+        amount = Ui.Label("", 15, true, Ui.Blue);
         notes = Ui.Label("", 12, false, Ui.Muted);
         icon = new Image { WidthRequest = 24, HeightRequest = 24, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center };
         BackgroundColor = Colors.White;
