@@ -152,7 +152,7 @@ public sealed class MesaView : Border
         var fill = mesa.Estado switch
         {
             EstadoMesa.Livre => Ui.Blue,
-            EstadoMesa.Conta => Color.FromArgb("#F2CB52"),
+            EstadoMesa.Conta => Ui.Amber,
             _ => Color.FromArgb("#C7353F")
         };
         // The yellow Conta fill needs dark text; white is used on the other grid fills, and the
