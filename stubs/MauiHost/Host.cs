@@ -35,6 +35,9 @@ public sealed class Host
             var application = host.context.Services.GetRequiredService<IApplication>();
             host.Window = (Window)application.CreateWindow(null);
             host.Attach(host.Window);
+            // As a platform does, a page gets its handler when it joins the window, before its
+            // navigation completes; an alert asked for while it appears is shown, not kept pending.
+            host.Window.DescendantAdded += (_, e) => { if (e.Element is Page page) host.Attach(page); };
         });
         await host.SettleAsync();
         return host;

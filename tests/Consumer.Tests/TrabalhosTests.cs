@@ -312,4 +312,17 @@ public sealed class TrabalhosTests : IDisposable
 
         Assert.Equal(["N"], ambiente.Sql("SELECT PediuConta FROM ComandaC WHERE Codigo = 1"));
     }
+
+    [Fact]
+    public async Task Conta_avisa_mesa_sem_comanda_aberta()
+    {
+        var app = await Aplicativo.AbrirAsync();
+        await app.AbrirMesaAsync("3");
+        await app.ToqueAsync("<Pedir conta>");
+        await app.AvisoAsync("Mesa nao encontrada ou com comandas abertas duplicadas.");
+        Assert.IsType<ContaPage>(app.Host.Page);
+
+        await app.Host.BackAsync();
+        Assert.IsType<SecoesPage>(app.Host.Page);
+    }
 }
