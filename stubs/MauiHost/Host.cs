@@ -38,6 +38,7 @@ public sealed class Host
             // As a platform does, a page gets its handler when it joins the window, before its
             // navigation completes; an alert asked for while it appears is shown, not kept pending.
             host.Window.DescendantAdded += (_, e) => { if (e.Element is Page page) host.Attach(page); };
+            foreach (var page in host.Shown()) host.Attach(page);
         });
         await host.SettleAsync();
         return host;
@@ -70,11 +71,7 @@ public sealed class Host
         var deadline = DateTime.UtcNow.AddSeconds(60);
         for (int quiet = 0; quiet < 3;)
         {
-            var busy = await Ui.Invoke(() =>
-            {
-                foreach (var page in Shown()) Attach(page);
-                return Shown().Any(Busy);
-            });
+            var busy = await Ui.Invoke(() => Shown().Any(Busy));
             if (Dialogs.Open is not null) return;
             quiet = !busy && Ui.Idle ? quiet + 1 : 0;
             if (DateTime.UtcNow > deadline) throw new TimeoutException("The app did not settle.");
